@@ -6,6 +6,7 @@ using System.Management;
 using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.VisualBasic;
+using FileIO = Microsoft.VisualBasic.FileIO;
 using Microsoft.Win32;
 
 namespace IVR_2430II_UPDATE
