@@ -428,7 +428,9 @@ namespace TS_500PC.Base
 		RECOVERY,
 		WARNING,
 		CAUTION,
-		UNKNOWN = 4
+		UNKNOWN = 4,
+		Information = INFO,
+		Error
 	}
 
 	public struct stLogData

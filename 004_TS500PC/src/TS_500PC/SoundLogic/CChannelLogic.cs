@@ -122,6 +122,13 @@ namespace TS_500PC.SoundLogic
         /// <param name="format"></param>
         public void UpdateChannelList(int ch, int rec_length, int obnovik, int exist, int format)
         {
+            T_MESSAGE UpdTbl = (from x in this.MesTbl
+                                where x.MessageChannelId == ch
+                                select x).First();
+            UpdTbl.RecordLength = rec_length;
+            UpdTbl.ObnovikFlag = obnovik;
+            UpdTbl.ExistFlag = exist;
+            UpdTbl.Format = format;
         }
         /// <summary>
         /// チャネルリストから削除する。
