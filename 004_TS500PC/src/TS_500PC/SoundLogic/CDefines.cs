@@ -12,6 +12,9 @@ namespace TS_500PC.SoundLogic
         /// <summary>音声フォルダ（末尾は \）</summary>
         public static string SoundDirectory = string.Empty;
 
+        /// <summary>合成した音声の一時ファイル(再生コントロールが文章モードで再生する)</summary>
+        public static string TempVoiceFile = System.IO.Path.Combine(TS_500PC.Base.ProgramBase._AppDataPath, "Temp", "TempVoice.raw");
+
         /// <summary>
         /// 音声ファイルのフォーマット情報
         /// </summary>
