@@ -33,6 +33,7 @@ namespace SoundApp
         private static readonly KeyValuePair<string, Type>[] _Screens =
         {
             new KeyValuePair<string, Type>("割付削除", typeof(frmSubChannelDelete)),
+            new KeyValuePair<string, Type>("音声合成", typeof(frmSubVoiceCreate)),
         };
 
         public CChannelLogic ChLogic;

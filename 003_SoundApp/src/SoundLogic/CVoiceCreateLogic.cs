@@ -583,7 +583,7 @@ namespace SoundApp.SoundLogic
                            int value,
                            int start_index,
                            int end_index,
-                           CTagListElement.PauseTypeList pause_type)
+                           CTagListElement.PauseTypeList pause_type = CTagListElement.PauseTypeList.NONE)
         {
             VtmlTagList.AddTagSet(tag, value, start_index, end_index, pause_type);
         }
