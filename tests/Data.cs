@@ -2,7 +2,7 @@ using System;
 using System.Data.SQLite;
 using System.IO;
 using TS_500PC.Base;
-using TS_500PC.SoundLogic;
+using CDefines = TS_500PC.SoundLogic.CDefines;
 
 namespace Tests
 {
@@ -34,6 +34,10 @@ namespace Tests
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "at-d39s.db"), Db);
             MakeJet(Path.Combine(SoundDir, "Work.dat"));
             MakeJet(Path.Combine(ProgramBase._RegPath, "Regist.dat"));
+            CDefines.TempVoiceFile = Path.Combine(Root, "app", "Temp", "TempVoice.raw");
+            Directory.CreateDirectory(Path.GetDirectoryName(CDefines.TempVoiceFile));
+            SoundApp.CDefines.DictionaryFile = Path.Combine(Root, "app", "UserDic.csv");
+            SoundApp.CDefines.SentenceFile = Path.Combine(Root, "app", "VoiceCreateSentence.xml");
             CDefines.MsgEdit = msgEdit;
             CDefines.SoundDirectory = SoundDir + "\\";
         }

@@ -131,6 +131,7 @@ namespace Tests
             Assert.True(CCommonLogic.IsFullChar("あいうＡ１"));
             Assert.False(CCommonLogic.IsFullChar("あA"));
             Assert.False(CCommonLogic.IsFullChar("ｱ"));
+            Assert.True(CCommonLogic.IsFullChar("한𠮷"));
             Assert.Equal(2, CCommonLogic.GetFirstDifferentIndex("あいう", "あいえ"));
             Assert.Equal(2, CCommonLogic.GetFirstDifferentIndex("あい", "あいう"));
             string msg = "";

@@ -15,18 +15,34 @@ namespace Tests
         /// <summary>Runs the action; each modal window it opens is answered with the next result.</summary>
         public static List<string> Answer(Action action, params DialogResult[] answers)
         {
+            return Handle(action, answers.Select(a => (Func<Form, DialogResult>)(f => a)).ToArray());
+        }
+
+        /// <summary>Runs the action; each modal window it opens is given to the next handler, then closed with its result.</summary>
+        public static List<string> Handle(Action action, params Func<Form, DialogResult>[] handlers)
+        {
             var seen = new List<string>();
-            var queue = new Queue<DialogResult>(answers);
+            var queue = new Queue<Func<Form, DialogResult>>(handlers);
             var timer = new Timer { Interval = 50 };
             var known = new HashSet<Form>(Application.OpenForms.Cast<Form>());
             timer.Tick += (s, e) =>
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                 {
-                    if (known.Contains(f) || !f.Modal) continue;
+                    if (known.Contains(f) || !f.Modal || !f.Visible) continue;
+                    known.Add(f);
                     seen.Add(MessageText(f));
-                    f.DialogResult = queue.Count > 0 ? queue.Dequeue() : DialogResult.OK;
-                    f.Close();
+                    var handler = queue.Count > 0 ? queue.Dequeue() : (form => DialogResult.OK);
+                    // 後で実行し、ハンドラが開く次のダイアログにもこのタイマーが届くようにする
+                    f.BeginInvoke(new Action(() =>
+                    {
+                        var result = handler(f);
+                        if (f.Visible)
+                        {
+                            f.DialogResult = result;
+                            f.Close();
+                        }
+                    }));
                 }
             };
             timer.Start();

@@ -145,7 +145,6 @@ namespace SoundApp
                 return;
             }
             dgv.ClearSelection();
-            dgv.CurrentCell = dgv.Rows[comboIndex].Cells[0];
             dgv.Rows[comboIndex].Selected = true;
         }
 
@@ -184,7 +183,8 @@ namespace SoundApp
             {
                 var selected = grids[g].SelectedRows.Cast<DataGridViewRow>().Select(x => x.Index).ToList();
                 var rows = ChLogic.MesTbl.Skip(g * TAB_CHANNEL_NUM).Take(_ChannelListTabVisible ? TAB_CHANNEL_NUM : ChLogic.MesTbl.Count).ToList();
-                if (grids[g].Rows.Count != rows.Count)
+                bool rebuild = grids[g].Rows.Count != rows.Count;
+                if (rebuild)
                 {
                     grids[g].Rows.Clear();
                     if (rows.Count > 0) grids[g].Rows.Add(rows.Count);
@@ -199,7 +199,8 @@ namespace SoundApp
                     SetCell(grids[g].Rows[i], DgvChannelIndex.Record, exist ? "○" : "");
                     SetCell(grids[g].Rows[i], DgvChannelIndex.Length, exist ? LengthText(m.RecordLength, m.Format) : "");
                 }
-                if (selected.Count > 0 && selected.All(x => x < rows.Count))
+                // 行を作り直したときだけ選択を戻す
+                if (rebuild && selected.Count > 0 && selected.All(x => x < rows.Count))
                 {
                     grids[g].ClearSelection();
                     foreach (int i in selected) grids[g].Rows[i].Selected = true;
@@ -321,11 +322,62 @@ namespace SoundApp
         }
 
         /// <summary>
+        /// チャンネル一覧の DataGridView。クリック1回の選択変更は、処理の終わりに1回だけ通知する
+        /// (Mono はクリックの途中で何度も通知する)。画面を閉じている間は通知しない。
+        /// </summary>
+        private class CChannelGrid : DataGridView
+        {
+            //! true の間は選択変更を通知しない
+            public bool Closing;
+            private bool _InMouseDown;
+            private bool _Changed;
+
+            protected override void OnMouseDown(MouseEventArgs e)
+            {
+                _InMouseDown = true;
+                _Changed = false;
+                try
+                {
+                    base.OnMouseDown(e);
+                }
+                finally
+                {
+                    _InMouseDown = false;
+                }
+                if (_Changed)
+                {
+                    OnSelectionChanged(EventArgs.Empty);
+                }
+            }
+
+            protected override void OnSelectionChanged(EventArgs e)
+            {
+                if (_InMouseDown)
+                {
+                    _Changed = true;
+                }
+                else if (!Closing)
+                {
+                    base.OnSelectionChanged(e);
+                }
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            foreach (DataGridView dgv in new[] { dgvChannel, dgvChannelTab1, dgvChannelTab2 })
+            {
+                ((CChannelGrid)dgv).Closing = true;
+            }
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
         /// チャンネル一覧(CH、名前、種別、録音、時間)
         /// </summary>
         private static DataGridView NewChannelGrid(string name)
         {
-            DataGridView dgv = new DataGridView();
+            DataGridView dgv = new CChannelGrid();
             dgv.Name = name;
             dgv.AllowUserToAddRows = false;
             dgv.AllowUserToDeleteRows = false;

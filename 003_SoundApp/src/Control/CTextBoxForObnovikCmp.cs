@@ -314,6 +314,8 @@ namespace SoundApp.Control
             try {
                 // 発音文章の一部の文字列（文章の最後に）追加する
                 if (((TextBox)sender).Modified) {
+                    // Mono では Text を設定しても Modified が戻らないため、入力を受けたここで戻す
+                    ((TextBox)sender).Modified = false;
                     // Line breaks are stripped because they are allowed. Any other character that
                     // is not full-width goes to the else branch, which refills the box from
                     // _SpeechText and so discards what was typed.

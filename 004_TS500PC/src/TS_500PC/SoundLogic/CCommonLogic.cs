@@ -108,13 +108,13 @@ namespace TS_500PC.SoundLogic
         }
 
         /// <summary>
-        /// すべて全角文字か(Shift_JIS で2バイトになる文字)
+        /// すべて全角文字か(半角英数記号と半角カナを含まない)
         /// </summary>
         public static bool IsFullChar(string text)
         {
             foreach (char c in text)
             {
-                if (char.IsSurrogate(c) || GetSjisByteCount(c.ToString()) != 2)
+                if (c <= '\u00FF' || ('\uFF61' <= c && c <= '\uFF9F'))
                 {
                     return false;
                 }
