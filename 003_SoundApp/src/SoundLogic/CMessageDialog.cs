@@ -44,7 +44,7 @@ namespace SoundApp.SoundLogic
             { DialogMessage.VoiceCreate_TextNullError, Warning("文章を入力してください。") },
             { DialogMessage.VoiceCreate_SentenceMax, Warning("保存できる文章の数を超えています。\n上書きする文章を選択してください。") },
             { DialogMessage.VoiceCreate_SentenceSave, Information("文章を保存しました。") },
-            { DialogMessage.VoiceCreate_InputTextCharNumOverError, Warning("入力できる文字数を超えています。（超過文字数：") },
+            { DialogMessage.VoiceCreate_InputTextCharNumOverError, Warning("入力できる文字数を超えています。（超過文字数：{0}）") },
             { DialogMessage.VoiceCreate_InputTextSpecialCharError, Warning("使用できない文字が含まれています。") },
             { DialogMessage.VoiceCreate_InputTextError, Warning("全角文字以外は貼り付けできません。") },
             { DialogMessage.SentenceSelect_SentenceFileReadError, Error("文章ファイルの読み込みに失敗しました。") },
@@ -72,7 +72,8 @@ namespace SoundApp.SoundLogic
         public static DialogResult ShowMessageDialog(DialogMessage msg, string detail, string caption)
         {
             var message = _Messages[msg];
-            string text = message.Key.EndsWith("：") ? message.Key + detail + "）" : message.Key + "\n" + detail;
+            // 詳細の入る位置({0})がなければ改行して後ろに付ける
+            string text = message.Key.Contains("{0}") ? string.Format(message.Key, detail) : message.Key + "\n" + detail;
             return MessageBox.Show(text, caption, MessageBoxButtons.OK, message.Value);
         }
     }

@@ -152,7 +152,7 @@ namespace TS_500PC.SoundLogic
             for (int i = Math.Max(0, startIndex); i < text.Length; i++)
             {
                 string c = text.Substring(i, char.IsHighSurrogate(text[i]) && i + 1 < text.Length ? 2 : 1);
-                if (char.IsSurrogate(text[i]) || GetSjisByteCount(c) < 0)
+                if (char.IsSurrogate(text[i]) || !IsSjisChar(c))
                 {
                     if (!found.Contains(c)) found.Add(c);
                 }
@@ -167,12 +167,11 @@ namespace TS_500PC.SoundLogic
         }
 
         /// <summary>
-        /// Shift_JIS でのバイト数。Shift_JIS で表せない文字は -1
+        /// Shift_JIS で表せる文字か
         /// </summary>
-        private static int GetSjisByteCount(string c)
+        private static bool IsSjisChar(string c)
         {
-            byte[] bytes = _Sjis.GetBytes(c);
-            return _Sjis.GetString(bytes) == c ? bytes.Length : -1;
+            return _Sjis.GetString(_Sjis.GetBytes(c)) == c;
         }
     }
 }

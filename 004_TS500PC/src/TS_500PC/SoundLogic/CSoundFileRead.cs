@@ -56,13 +56,13 @@ namespace TS_500PC.SoundLogic
             {
                 return null;
             }
-            byte[] all = File.ReadAllBytes(path);
-            long start = dataOffset + dataLength;
-            if (start >= all.Length)
+            using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
             {
-                return null;
+                // 音声の後ろだけを読む
+                fs.Seek(dataOffset + dataLength, SeekOrigin.Begin);
+                byte[] sentence = new BinaryReader(fs).ReadBytes((int)(fs.Length - fs.Position));
+                return sentence.Length == 0 ? null : Encoding.GetEncoding("Shift_JIS").GetString(sentence);
             }
-            return Encoding.GetEncoding("Shift_JIS").GetString(all, (int)start, (int)(all.Length - start));
         }
 
         /// <summary>
