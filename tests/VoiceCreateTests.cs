@@ -222,6 +222,8 @@ namespace Tests
                 Assert.True(player.Playing);
                 Assert.False(Ui.Get<Button>(form, "btnChannelSave").Enabled);
                 Assert.True(File.Exists(CDefines.TempVoiceFile));
+                // 合成した形式 (16kHz 16bit) のバイトレートで再生する
+                Assert.Equal(new FileInfo(CDefines.TempVoiceFile).Length * 1000 / 32000, Ui.Get<TrackBar>(player, "tbrTime").Maximum);
                 Assert.True(PlayerTests.Pump(() => !player.Playing, 15000));
                 Assert.False(File.Exists(CDefines.TempVoiceFile));
                 Assert.True(Ui.Get<Button>(form, "btnChannelSave").Enabled);

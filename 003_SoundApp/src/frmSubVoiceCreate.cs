@@ -63,6 +63,11 @@ namespace SoundApp
             // フォーマット
             Format = CWaveHeader.FormatFlag.RISA_16kHz;
 
+            // 合成した音声はこのフォーマットで再生する
+            SoundPlayCmp.FormatId = CWaveHeader.FormatFlagToFormatId(Format);
+            SoundPlayCmp.Freaquency = CWaveHeader.FormatFlagToFs(Format);
+            SoundPlayCmp.BitPerSample = CWaveHeader.FormatFlagToBPS(Format);
+
             // チャンネル割り付け用会話テキスト
             ChannelSpeechText = "";
 

@@ -430,7 +430,7 @@ namespace TS_500PC.Base
 		CAUTION,
 		UNKNOWN = 4,
 		Information = INFO,
-		Error
+		Error = 5
 	}
 
 	public struct stLogData
