@@ -159,10 +159,16 @@ namespace AT_D39SIII_UPDATE
                         // レジストリのバージョン記載を変更
                         if (ChangeRegVer())
                         {
-                            // Runs only after the registry was updated. Its return value does not
-                            // change the success message shown next.
-                            DriverInstall();
-                            System.Windows.Forms.MessageBox.Show(this, MESSAGE_UPDATE_SUCCESS, PRODUCT_NAME, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                            // Runs only after the registry was updated. A driver that could not be
+                            // installed is reported instead of the success message.
+                            if (DriverInstall())
+                            {
+                                System.Windows.Forms.MessageBox.Show(this, MESSAGE_UPDATE_SUCCESS, PRODUCT_NAME, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                            }
+                            else
+                            {
+                                System.Windows.Forms.MessageBox.Show(this, MESSAGE_DRIVER_UPDATE_ERROR, PRODUCT_NAME, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            }
                         }
                         else
                         {
@@ -280,8 +286,10 @@ namespace AT_D39SIII_UPDATE
 
                 // WaitForExit blocks the UI thread until the installer closes. The installer's
                 // exit code is not read.
-                Process p = System.Diagnostics.Process.Start(installer);
-                p.WaitForExit();
+                using (Process p = System.Diagnostics.Process.Start(installer))
+                {
+                    p.WaitForExit();
+                }
             }
             catch (Exception)
             {
@@ -305,25 +313,28 @@ namespace AT_D39SIII_UPDATE
                 {
                     // Opening HKLM for writing needs administrator rights. Without them, or if the
                     // key is absent, the exception is caught below and false is returned.
-                    RegistryKey uninstall = localMachine.OpenSubKey(REGIST_SEARCH_BASE_PATH, true);
-                    // Every uninstall entry with a matching DisplayName is updated, and one match
-                    // is enough for true. The files are already copied by the time this runs.
-                    foreach (string key in uninstall.GetSubKeyNames())
+                    using (RegistryKey uninstall = localMachine.OpenSubKey(REGIST_SEARCH_BASE_PATH, true))
                     {
-                        var searchKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(string.Format(@"{0}\{1}", REGIST_SEARCH_BASE_PATH, key), true);
-                        if (null != searchKey)
+                        // Every uninstall entry with a matching DisplayName is updated, and one match
+                        // is enough for true. The files are already copied by the time this runs.
+                        foreach (string key in uninstall.GetSubKeyNames())
                         {
-                            // AT-D39SⅢデータ入力ソフト = @"AT-D39SⅢﾃﾞｰﾀ入力ｿﾌﾄ" :Unicode
-                            // 半角カタカナが混ざってた!
-                            if ((string)searchKey.GetValue(REGIST_SEARCH_DISPLAY_NAME, null) == REGIST_TARGET_APP_NAME)
+                            using (var searchKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(string.Format(@"{0}\{1}", REGIST_SEARCH_BASE_PATH, key), true))
                             {
-                                // Stored as REG_SZ to match how uninstall entries keep
-                                // DisplayVersion.
-                                searchKey.SetValue(REGIST_SEARCH_DISPLAY_VERSION, REGIST_UPDATE_VERSION, Microsoft.Win32.RegistryValueKind.String);
-                                result = true;
+                                if (null != searchKey)
+                                {
+                                    // AT-D39SⅢデータ入力ソフト = @"AT-D39SⅢﾃﾞｰﾀ入力ｿﾌﾄ" :Unicode
+                                    // 半角カタカナが混ざってた!
+                                    if ((string)searchKey.GetValue(REGIST_SEARCH_DISPLAY_NAME, null) == REGIST_TARGET_APP_NAME)
+                                    {
+                                        // Stored as REG_SZ to match how uninstall entries keep
+                                        // DisplayVersion.
+                                        searchKey.SetValue(REGIST_SEARCH_DISPLAY_VERSION, REGIST_UPDATE_VERSION, Microsoft.Win32.RegistryValueKind.String);
+                                        result = true;
+                                    }
+                                }
                             }
                         }
-
                     }
                 }
             }
