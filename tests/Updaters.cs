@@ -226,6 +226,28 @@ namespace Tests
         }
 
         [Fact]
+        public void UpdateStopsWhenTheDriverCannotBeInstalled()
+        {
+            using (var fx = Package())
+            {
+                var entry = fx.Entry(Name);
+                entry.SetValue("DisplayVersion", "1.00");
+                entry.SetValue("InstallLocation", fx.Install + "\\");
+                // 起動できないインストーラ
+                foreach (var d in Drivers)
+                {
+                    File.Delete(Path.Combine(fx.App, d));
+                    UpdateFixture.Put(Path.Combine(fx.App, d), "broken");
+                }
+                var form = Start(fx, out _);
+                Assert.Equal(new[] { "ドライバの更新に失敗しました。" }, Ui.Answer(() => Ui.Click(form, "btnUp")));
+                Assert.False(File.Exists(Path.Combine(fx.Install, Files[0])));
+                Assert.Equal("1.00", Registry.LocalMachine.OpenSubKey(UpdateFixture.Uninstall + "\\" + fx.Key).GetValue("DisplayVersion"));
+                form.Dispose();
+            }
+        }
+
+        [Fact]
         public void UpdateWithoutUninstallEntryIsNotInstalled()
         {
             using (var fx = Package())

@@ -102,6 +102,7 @@ namespace IVR_2430II_UPDATE
         public const string MESSAGE_NO_INSTALL = "IVR-2430II データ入力ソフトがインストールされていません。";
         public const string MESSAGE_NEW_APP = "同じバージョンがインストールされています。";
         public const string MESSAGE_REGIST_UPDATE_ERROR = "レジストリの更新に失敗しました。";
+        public const string MESSAGE_DRIVER_UPDATE_ERROR = "ドライバの更新に失敗しました。";
         public const string MESSAGE_ERROR = "アップデートに失敗しました。（{0}）";
         #endregion
 
@@ -216,8 +217,12 @@ namespace IVR_2430II_UPDATE
                     return;
                 }
 
-                // ドライバインストール
-                DriverInstall();
+                // ドライバインストール。失敗したらアプリケーションとレジストリは更新しない
+                if (!DriverInstall())
+                {
+                    MessageBox.Show(this, MESSAGE_DRIVER_UPDATE_ERROR, PRODUCT_NAME, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
 
                 string UpdatePath;
 
@@ -399,10 +404,12 @@ namespace IVR_2430II_UPDATE
                 }
 
                 // ドライバインストール
-                Process Driver = Process.Start(DriveExe);
-                // The installer must finish before its files are copied, so this blocks the UI
-                // thread until it exits.
-                Driver.WaitForExit();
+                using (Process Driver = Process.Start(DriveExe))
+                {
+                    // The installer must finish before its files are copied, so this blocks the UI
+                    // thread until it exits.
+                    Driver.WaitForExit();
+                }
 
                 // ドライバファイルコピー
                 UpdatePath = String.Format("{0}{1}\\{2}", _InstallPath, CWA_DRIVER_FOLDER, UpdateDriveCat);
@@ -417,7 +424,7 @@ namespace IVR_2430II_UPDATE
             catch (Exception)
             {
                 // Any failure while starting the installer or copying is folded into false, and
-                // the exception detail is discarded.
+                // the caller reports it as a failed driver update.
                 ret = false;
             }
 
@@ -439,40 +446,43 @@ namespace IVR_2430II_UPDATE
                 // With RegistryView.Default, a 32-bit process on 64-bit Windows sees only the
                 // 32-bit uninstall view, so the entry must be registered there for it to be found.
                 using (RegistryKey regkey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default))
+                using (RegistryKey basekey = regkey.OpenSubKey(REGIST_SEARCH_BASE_PATH, true))
                 {
                     // Every uninstall subkey is visited, and a later matching entry overwrites
                     // both ret and _InstallPath, so the last matching entry wins. The base key is
                     // opened writable, so without rights to write under HKLM this throws and the
                     // catch reports NOREG.
-                    foreach (var appkeyname in regkey.OpenSubKey(REGIST_SEARCH_BASE_PATH, true).GetSubKeyNames())
+                    foreach (var appkeyname in basekey.GetSubKeyNames())
                     {
-                        RegistryKey apkkey = Registry.LocalMachine.OpenSubKey(String.Format("{0}\\{1}", REGIST_SEARCH_BASE_PATH, appkeyname), true);
-                        if (apkkey != null)
+                        using (RegistryKey apkkey = Registry.LocalMachine.OpenSubKey(String.Format("{0}\\{1}", REGIST_SEARCH_BASE_PATH, appkeyname), true))
                         {
-                            if ((string)apkkey.GetValue(REGIST_SEARCH_DISPLAY_NAME, null) == REGIST_TARGET_APP_NAME)
+                            if (apkkey != null)
                             {
-                                // When the stored version already equals this updater's version,
-                                // _InstallPath is left unset and nothing is written, even in write
-                                // mode.
-                                if ((string)apkkey.GetValue(REGIST_SEARCH_DISPLAY_VERSION, null) == REGIST_UPDATE_VERSION)
+                                if ((string)apkkey.GetValue(REGIST_SEARCH_DISPLAY_NAME, null) == REGIST_TARGET_APP_NAME)
                                 {
-                                    ret = RegRet.NG_ALREADY;
-                                }
-                                else
-                                {
-                                    // InstallLocation is joined to file names with no separator
-                                    // added, so it must end in a backslash. For example "C:\Prog\"
-                                    // plus "IVR-2430IIPC.exe" gives "C:\Prog\IVR-2430IIPC.exe". A
-                                    // missing value leaves _InstallPath null, and every target
-                                    // path then starts at the bare file name.
-                                    _InstallPath = (string)apkkey.GetValue(REGIST_SEARCH_INSTALLLOCATION, null);
-                                    if (type == REG_WRITE)
+                                    // When the stored version already equals this updater's version,
+                                    // _InstallPath is left unset and nothing is written, even in write
+                                    // mode.
+                                    if ((string)apkkey.GetValue(REGIST_SEARCH_DISPLAY_VERSION, null) == REGIST_UPDATE_VERSION)
                                     {
-                                        // Only the version value is written. Name and install
-                                        // location stay as they are.
-                                        apkkey.SetValue(REGIST_SEARCH_DISPLAY_VERSION, REGIST_UPDATE_VERSION, RegistryValueKind.String);
+                                        ret = RegRet.NG_ALREADY;
                                     }
-                                    ret = RegRet.OK;
+                                    else
+                                    {
+                                        // InstallLocation is joined to file names with no separator
+                                        // added, so it must end in a backslash. For example "C:\Prog\"
+                                        // plus "IVR-2430IIPC.exe" gives "C:\Prog\IVR-2430IIPC.exe". A
+                                        // missing value leaves _InstallPath null, and every target
+                                        // path then starts at the bare file name.
+                                        _InstallPath = (string)apkkey.GetValue(REGIST_SEARCH_INSTALLLOCATION, null);
+                                        if (type == REG_WRITE)
+                                        {
+                                            // Only the version value is written. Name and install
+                                            // location stay as they are.
+                                            apkkey.SetValue(REGIST_SEARCH_DISPLAY_VERSION, REGIST_UPDATE_VERSION, RegistryValueKind.String);
+                                        }
+                                        ret = RegRet.OK;
+                                    }
                                 }
                             }
                         }
