@@ -58,6 +58,8 @@ namespace Tests
                 Assert.False(player.Playing);
                 Assert.Equal(2000, bar.Maximum);
                 Assert.InRange(maxBar, 1, 2000);
+                // ヘッダはネイティブの WAVEHDR と同じ並び(dwUser はポインタ幅)
+                Assert.Equal(16 + IntPtr.Size, (int)System.Runtime.InteropServices.Marshal.OffsetOf(typeof(WAVEHDR), "dwFlags"));
                 form.Dispose();
             }
         }

@@ -26,9 +26,11 @@
 /* WaveInterop.cs の WAVEHDR と同じ並び */
 typedef struct wavehdr {
     char *lpData;
-    uint32_t dwBufferLength, dwBytesRecorded, dwUser, dwFlags, dwLoops;
+    uint32_t dwBufferLength, dwBytesRecorded;
+    uintptr_t dwUser;
+    uint32_t dwFlags, dwLoops;
     struct wavehdr *lpNext;
-    uint32_t reserved;
+    uintptr_t reserved;
 } WAVEHDR;
 
 /* CWaveHeader.WAVEFORMATEX (Pack = 1) */

@@ -29,7 +29,7 @@ namespace TS_500PC.SoundLogic
 
 		public uint dwBytesRecorded;
 
-		public uint dwUser;
+		public IntPtr dwUser;
 
 		public uint dwFlags;
 
@@ -37,7 +37,7 @@ namespace TS_500PC.SoundLogic
 
 		public IntPtr lpNext;
 
-		public uint reserved;
+		public IntPtr reserved;
 	}
 
 	/// <summary>
