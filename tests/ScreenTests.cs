@@ -99,6 +99,16 @@ namespace Tests
                 Assert.Equal(14, form.SelectedChannelId);
                 Assert.Equal(13, form.GetChannelIndex(1));
                 Assert.True(Ui.Get<Button>(form, "btnDelete").Enabled);
+                // タブの一覧の選択で削除を確認する
+                Assert.Equal(new[] { "選択したチャンネルの音声を削除します。\nよろしいですか？" }, Ui.Answer(() => Ui.Click(form, "btnDelete"), DialogResult.No));
+
+                // 再生中はタブの一覧も選べない
+                var player = Ui.Get<CSoundPlayCmp>(form, "SoundPlayCmp");
+                Ui.Click(player, "btnPlay");
+                Assert.True(player.Playing);
+                Assert.False(tab2.Enabled);
+                Assert.True(PlayerTests.Pump(() => !player.Playing, 5000));
+                Assert.True(tab2.Enabled);
                 form.Dispose();
             }
         }
@@ -169,6 +179,24 @@ namespace Tests
 
             Convert(new frmDlgConvertProgress(input, ULaw8k, Path.Combine(dir, "none", "out.wav"), 1), false, messages);
             Assert.StartsWith("出力先のファイルを作成できませんでした。", messages.Single());
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void AFailedOrUnsupportedConversionAborts()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "cv" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var messages = new List<string>();
+            // WAV でないファイル: 変換は失敗する
+            var text = Path.Combine(dir, "memo.wav");
+            File.WriteAllText(text, "これは音声ではありません");
+            Assert.Equal(DialogResult.Abort, Convert(new frmDlgConvertProgress(text, ULaw8k, Path.Combine(dir, "out1.wav"), 1), false, messages));
+
+            // 16kHz の μ-law は 8kHz の μ-law にそのままは変換できない
+            var ulaw16k = Wav.Write(Path.Combine(dir, "in16.wav"), 7, 1, 16000, 8, Enumerable.Repeat((byte)0x10, 16000).ToArray());
+            Assert.Equal(DialogResult.Abort, Convert(new frmDlgConvertProgress(ulaw16k, ULaw8k, Path.Combine(dir, "out2.wav"), 1), false, messages));
+            Assert.Empty(messages);
             Directory.Delete(dir, true);
         }
     }

@@ -286,6 +286,8 @@ namespace Tests
                     Ui.Click(f, "btnAdd");
                     Ui.Get<TextBox>(f, "txtWord").Text = "消す";
                     Ui.Click(f, "btnAdd");
+                    Ui.Get<TextBox>(f, "txtWord").Text = "\"ＡＢ\"社";
+                    Ui.Click(f, "btnAdd");
                     Ui.Get<ListView>(f, "lvwWord").Items[1].Selected = true;
                     Ui.Click(f, "btnDelete");
                     Ui.Click(f, "btnSave");
@@ -295,6 +297,14 @@ namespace Tests
                 var dic = File.ReadAllText(CDefines.DictionaryFile, System.Text.Encoding.GetEncoding("Shift_JIS"));
                 Assert.Contains("装置", dic);
                 Assert.DoesNotContain("消す", dic);
+                // 引用符を含む単語もそのまま読み直せる
+                var words = new System.Collections.Generic.List<string>();
+                Ui.Handle(() => Ui.Click(form, "btnDictionary"), f =>
+                {
+                    foreach (ListViewItem item in Ui.Get<ListView>(f, "lvwWord").Items) words.Add(item.Text + "," + item.SubItems[1].Text);
+                    return DialogResult.Cancel;
+                });
+                Assert.Equal(new[] { "装置,そうち", "\"ＡＢ\"社,そうち" }, words);
                 // 辞書は読み直された(読み込み済み)
                 Assert.Equal((int)VoiceText.vt_jpn.vt_jpn_error.VT_ERR_JPN_ALREADY_LOAD_USER_DICT, VoiceText.vt_jpn.VT_LOAD_UserDict_JPN(1, System.Text.Encoding.GetEncoding("Shift_JIS").GetBytes(CDefines.DictionaryFile)));
                 Assert.True(Logic(form).UnloadUserDictionary());

@@ -34,7 +34,7 @@ namespace SoundApp
         FileStream _FileWriter;
 
         /// <summary>
-        /// True while the worker runs. FormClosing uses it to refuse closing.
+        /// True from the worker's start until it completes. FormClosing uses it to refuse closing.
         /// </summary>
         bool _Converting;
 
@@ -79,6 +79,8 @@ namespace SoundApp
             // 処理を始めるのでボタンにカーソルを移動する
             btnCancel.Focus();
 
+            // ワーカーが動き出す前に閉じられても、ストリームを閉じずにキャンセルさせる
+            this._Converting = true;
             bgwConvert.RunWorkerAsync();
         }
 
@@ -108,8 +110,6 @@ namespace SoundApp
 
         private void bgwConvert_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
-            this._Converting = true;
-
             // Fills _OriginFormat from the input file. All sizes below depend on it.
             TS_500PC.SoundLogic.CSoundFileRead.ReadFileHeader(this._InputFile, ref _OriginFormat);
 
@@ -178,8 +178,8 @@ namespace SoundApp
             // The private header must precede the audio data in the file.
             this._FileWriter.Write(non_sound_header, 0, non_sound_header.Length);
 
-            // Supported paths are PCM to PCM, PCM to uLaw, and uLaw to uLaw. Any other pair
-            // cancels after the header is written.
+            // Supported paths are PCM to PCM, PCM to uLaw, and uLaw to uLaw of the same rate,
+            // channel count and bit depth. Any other pair cancels after the header is written.
             if (this._OriginFormat.FormatId == TS_500PC.SoundLogic.CWaveHeader.FormatId.WaveFormatPCM)
             {
                 if (this._ConvertFormat.FormatId == TS_500PC.SoundLogic.CWaveHeader.FormatId.WaveFormatPCM
@@ -260,8 +260,8 @@ namespace SoundApp
             // ファイル書き込みを終了させる
             _FileWriter.Close();
 
-            // キャンセルされていなければ終了表示に切り替える
-            if (!e.Cancelled)
+            // キャンセルもエラーもなければ終了表示に切り替える
+            if (e.Error == null && !e.Cancelled)
             {
                 // Reported progress is based on the read position and stops short of 100, so it is
                 // set to 100 explicitly.
@@ -272,8 +272,8 @@ namespace SoundApp
             }
             else
             {
-                // Abort tells the caller the conversion did not finish. It matches btnCancel's
-                // DialogResult.
+                // Abort tells the caller the conversion did not finish, cancelled or failed. It
+                // matches btnCancel's DialogResult.
                 this.DialogResult = DialogResult.Abort;
                 this.Close();
             }
@@ -479,6 +479,11 @@ namespace SoundApp
                         this._OutputLength = (int)(this._OriginFormat.SoundDataLength + dummy_data.Length);
                     }
                 }
+            }
+            else
+            {
+                // レート、チャンネル数、ビット数の違うuLawへの変換はできない
+                return false;
             }
 
             return true;

@@ -57,7 +57,7 @@ namespace SoundApp
         private void btnDelete_Click(object sender, EventArgs e)
         {
             int chid = 0;
-            if (dgvChannel.SelectedRows.Count == 0)
+            if (GetSelectedDataGridView().SelectedRows.Count == 0)
             {
                 //I
                 SoundLogic.CMessageDialog.ShowMessageDialog(
@@ -172,11 +172,12 @@ namespace SoundApp
         /// </summary>
         private void SetControlNonActive()
         {
-            // Lock the menu, grid and delete button while a sound plays; SoundStop re-enables
+            // Lock the menu, grids and delete button while a sound plays; SoundStop re-enables
             // them.
             this.SoundMenu.Enabled = false;
 
             dgvChannel.Enabled = false;
+            tabChannelList.Enabled = false;
             btnDelete.Enabled = false;
         }
 
@@ -188,7 +189,9 @@ namespace SoundApp
             SoundMenu.Enabled = true;
 
             dgvChannel.Enabled = true;
-            btnDelete.Enabled = true;
+            tabChannelList.Enabled = true;
+            // 削除ボタンと再生ボタンは選択中のチャンネルに合わせる
+            this.dgvChannel_SelectionChanged(this, EventArgs.Empty);
         }
 
         #region "Windows Form "

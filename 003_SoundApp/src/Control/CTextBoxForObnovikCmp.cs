@@ -1058,6 +1058,11 @@ namespace SoundApp.Control
             // text box i, and the extra one lies below the last line. With _CharSize 16, picture
             // box i is at y = 32i and text box i at 32i + 16.
             pnlMainArea.Controls.Clear();
+            // 作り直す前のテキストボックス、ピクチャーボックスとフォントを破棄
+            if (this.TextBoxList != null) {
+                this.TextBoxList.ForEach(t => { t.Dispose(); t.Font.Dispose(); });
+                this.PictureBoxList.ForEach(p => p.Dispose());
+            }
             this.PictureBoxList = new List<PictureBox>(_LineNum + 1);
             this.TextBoxList = new List<TextBox>(_LineNum);
             this.SuspendLayout();
@@ -1105,6 +1110,7 @@ namespace SoundApp.Control
             }
             this.pnlMainArea.Controls.AddRange(this.PictureBoxList.ToArray());
             this.pnlMainArea.Controls.AddRange(this.TextBoxList.ToArray());
+            this.ResumeLayout();
         }
 
         /// <summary>
@@ -1569,6 +1575,7 @@ namespace SoundApp.Control
                 }
                 PictureBoxList[i].Image = picBmp[i];
             }
+            p.Dispose();
         }
 
         /// <summary>

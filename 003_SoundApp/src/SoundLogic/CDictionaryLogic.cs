@@ -180,19 +180,21 @@ namespace SoundApp.SoundLogic
         {
             Encoding enc = Encoding.GetEncoding("Shift_JIS");
             // The file is overwritten in Shift_JIS, the same encoding ReadDictionaryFile uses,
-            // with one quoted word, reading and part per line.
+            // with one quoted word, reading and part per line. A quote inside a field is doubled,
+            // which TextFieldParser reads back as one quote.
             StreamWriter sw = new StreamWriter(file, false, enc);
 
-            foreach (CDictionaryElement dict in WordList)
+            using (sw)
             {
-                sw.Write("\"" + dict.Word + "\",");
-                sw.Write("\"" + dict.Pronunciation + "\",");
-                sw.Write("\"" + dict.Part + "\"");
+                foreach (CDictionaryElement dict in WordList)
+                {
+                    sw.Write("\"" + dict.Word.Replace("\"", "\"\"") + "\",");
+                    sw.Write("\"" + dict.Pronunciation.Replace("\"", "\"\"") + "\",");
+                    sw.Write("\"" + dict.Part.Replace("\"", "\"\"") + "\"");
 
-                sw.Write("\r\n");
+                    sw.Write("\r\n");
+                }
             }
-
-            sw.Close();
 
             return true;
         }

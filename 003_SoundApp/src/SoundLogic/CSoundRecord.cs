@@ -197,6 +197,7 @@ namespace SoundApp.SoundLogic
                     waveInGetErrorText(nRetValue, strMessage, (uint)strMessage.Capacity);
                     ErrorMessage = "WaveIn ErrorCode : " + nRetValue.ToString() + "\r\n" +
                         strMessage.ToString() + "\r\n";
+                    StopMonitor(); //開いたデバイスとバッファを解放
                     return false;
                 }
                 nRetValue = waveInAddBuffer(WaveInHandler, WaveStructPtr[ch],
@@ -206,6 +207,7 @@ namespace SoundApp.SoundLogic
                     waveInGetErrorText(nRetValue, strMessage, (uint)strMessage.Capacity);
                     ErrorMessage = "WaveIn ErrorCode : " + nRetValue.ToString() + "\r\n" +
                         strMessage.ToString() + "\r\n";
+                    StopMonitor(); //開いたデバイスとバッファを解放
                     return false;
                 }
             }
@@ -243,6 +245,8 @@ namespace SoundApp.SoundLogic
                 waveInGetErrorText(nRetValue, strMessage, (uint)strMessage.Capacity);
                 ErrorMessage = "WaveIn ErrorCode : " + nRetValue.ToString() + "\r\n" +
                     strMessage.ToString() + "\r\n";
+                WaveTempWriter.Close();
+                StopMonitor(); //開いたデバイスとバッファを解放
                 return false;
             }
 
@@ -275,6 +279,7 @@ namespace SoundApp.SoundLogic
                 waveInGetErrorText(nRetValue, strMessage, (uint)strMessage.Capacity);
                 ErrorMessage = "WaveIn ErrorCode : " + nRetValue.ToString() + "\r\n" +
                     strMessage.ToString() + "\r\n";
+                StopMonitor(); //開いたデバイスとバッファを解放
                 return false;
             }
 
@@ -367,16 +372,19 @@ namespace SoundApp.SoundLogic
             if ((int)TimeStructur.cb - SoundBuffer[WritingBufferID].Length * RecordCount >
                 SoundBuffer[WritingBufferID].Length)
             {//タイムスタンプの値が1バッファ分以上の余裕がある場合のみ書き込み
+                Marshal.Copy(WaveStructur[WritingBufferID].lpData, SoundBuffer[WritingBufferID], 0, SoundBuffer[WritingBufferID].Length);
                 WaveTempWriter.Write(SoundBuffer[WritingBufferID], 0, SoundBuffer[WritingBufferID].Length);
                 RecordCount++;
+                WritingBufferID = (WritingBufferID + 1) % RingBufferNum;
             }
 
-            // Whatever remains after that is the partial tail in the buffer currently being
-            // recorded, written only up to the captured byte count.
+            // Whatever remains after that is the partial tail in the next buffer the driver was
+            // filling, copied from its memory and written only up to the captured byte count.
             if ((int)TimeStructur.cb - SoundBuffer[RecordingBufferID].Length * RecordCount > 0)
             {//最後のリングバッファの書き込み
-                WaveTempWriter.Write(SoundBuffer[RecordingBufferID], 0,
-                    (int)TimeStructur.cb - SoundBuffer[RecordingBufferID].Length * RecordCount);
+                Marshal.Copy(WaveStructur[WritingBufferID].lpData, SoundBuffer[WritingBufferID], 0, SoundBuffer[WritingBufferID].Length);
+                WaveTempWriter.Write(SoundBuffer[WritingBufferID], 0,
+                    (int)TimeStructur.cb - SoundBuffer[WritingBufferID].Length * RecordCount);
             }
             //4msecの中途半端なサンプリング数の音声を記録するため、0で補充する
             byte[] byteData = CCommonLogic.NonSoundAlignment(TimeStructur.cb, FormatInfo.FormatId, FormatInfo.ChannelNum,
@@ -400,7 +408,8 @@ namespace SoundApp.SoundLogic
             catch (Exception e)
             {
                 ErrorMessage = e.Message;
-                waveInClose(WaveInHandler);
+                StopMonitor(); //ヘッダの登録解除、デバイスを閉じてバッファを解放
+                File.Delete(CDefines.TempRecordFile);
                 return false;
             }
 
@@ -514,9 +523,10 @@ namespace SoundApp.SoundLogic
             {
                 if (RecordingBufferFull)
                 {
+                    // 入替え中に次のバッファが完了した通知を失わないよう、先にフラグを戻す
+                    RecordingBufferFull = false;
                     //録音バッファ入替え処理
                     RecordingBufferChange();
-                    RecordingBufferFull = false;
                 }
             }
         }

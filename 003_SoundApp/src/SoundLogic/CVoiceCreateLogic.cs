@@ -272,8 +272,19 @@ namespace SoundApp.SoundLogic
             }
 
 
-            //! 読み込み元オープン
-            ofs = new FileStream(raw_file, FileMode.Open);
+            try
+            {
+                //! 読み込み元オープン
+                ofs = new FileStream(raw_file, FileMode.Open);
+            }
+            catch (Exception ex)
+            {
+                //! 書き込み先を閉じて空のファイルを削除
+                wfs.Close();
+                File.Delete(pri_file);
+                ErrorMessage = ex.Message;
+                return false;
+            }
             // The header gets the raw file's length as its data size, so the raw file must be
             // complete before this is called.
             CWaveHeader hdr = new CWaveHeader(
