@@ -17,7 +17,7 @@ namespace Tests
         {
             var audio = Enumerable.Repeat((byte)0xFF, 8000 * seconds).ToArray();
             var hdr = new CWaveHeader(CWaveHeader.ProdactName.TALVAZA, (uint)audio.Length, CWaveHeader.FormatFlag.Wav8KMonoULAW, CWaveHeader.ChannelType.MONO,
-                channel, CWaveHeader.ChannelNum.Mono, CWaveHeader.ProtectFlag.Clear, CWaveHeader.ObnovikFlag.Clear, CWaveHeader.CreateFlag.Other);
+                channel, CWaveHeader.ChannelNum.Monaural, CWaveHeader.ProtectFlag.NoProtect, CWaveHeader.ObnovikFlag.NotObnovik, CWaveHeader.CreateFlag.Other);
             File.WriteAllBytes(path, hdr.GetPrivateFileHeader().Concat(audio).ToArray());
         }
 

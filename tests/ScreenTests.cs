@@ -116,7 +116,7 @@ namespace Tests
 
     public class ConvertTests
     {
-        static CDefines.FORMAT_INFO ULaw8k => new CDefines.FORMAT_INFO { FormatId = CWaveHeader.FormatId.MuLaw, ChannelNum = CWaveHeader.ChannelNum.Mono, Frequency = CWaveHeader.Frequency.Freq8000, BitPerSample = CWaveHeader.BitPerSample.Bit8 };
+        static CDefines.FORMAT_INFO ULaw8k => new CDefines.FORMAT_INFO { FormatId = CWaveHeader.FormatId.WaveFormatULaw, ChannelNum = CWaveHeader.ChannelNum.Monaural, Frequency = CWaveHeader.Frequency.Frequency_8kHz, BitPerSample = CWaveHeader.BitPerSample.Bit8 };
 
         /// <summary>Shows the dialog as a caller would, waits for the finish display, then closes it.</summary>
         static DialogResult Convert(frmDlgConvertProgress dlg, bool cancel, List<string> messages)
@@ -156,7 +156,7 @@ namespace Tests
             var fmt = new CDefines.FORMAT_INFO();
             Assert.True(CSoundFileRead.ReadFileHeader(output, ref fmt));
             Assert.Equal(CWaveHeader.FormatId.WaveFormatULaw, fmt.FormatId);
-            Assert.Equal(CWaveHeader.Frequency.Freq8000, fmt.Frequency);
+            Assert.Equal(CWaveHeader.Frequency.Frequency_8kHz, fmt.Frequency);
             Assert.Equal(16000u, fmt.SoundDataLength);
             Assert.Equal(16000, dlg.OutputLength);
             var audio = new byte[16000];

@@ -43,7 +43,7 @@ namespace Tests
             var path = Path.GetTempFileName();
             var audio = Wav.Tone16(1600);
             var hdr = new CWaveHeader(CWaveHeader.ProdactName.TALVAZA, (uint)audio.Length, CWaveHeader.FormatFlag.RISA_16kHz, CWaveHeader.ChannelType.MONO,
-                3, CWaveHeader.ChannelNum.SINGLE, CWaveHeader.ProtectFlag.NoProtect, CWaveHeader.ObnovikFlag.obnovik_locale, CWaveHeader.CreateFlag.text_song);
+                3, CWaveHeader.ChannelNum.Monaural, CWaveHeader.ProtectFlag.NoProtect, CWaveHeader.ObnovikFlag.obnovik_locale, CWaveHeader.CreateFlag.text_song);
             var sentence = "<VoiceCreateSentence><Text>こんにちは</Text></VoiceCreateSentence>";
             File.WriteAllBytes(path, hdr.GetPrivateFileHeader().Concat(audio).Concat(Encoding.GetEncoding("Shift_JIS").GetBytes(sentence)).ToArray());
 
@@ -52,7 +52,7 @@ namespace Tests
             Assert.Equal(CWaveHeader.FormatId.WaveFormatPCM, fmt.FormatId);
             Assert.Equal(CWaveHeader.Frequency.Frequency_16kHz, fmt.Frequency);
             Assert.Equal(CWaveHeader.BitPerSample.BPS16, fmt.BitPerSample);
-            Assert.Equal(CWaveHeader.ChannelNum.Mono, fmt.ChannelNum);
+            Assert.Equal(CWaveHeader.ChannelNum.Monaural, fmt.ChannelNum);
             Assert.Equal((uint)audio.Length, fmt.SoundDataLength);
             var buf = new byte[100];
             Assert.True(CSoundFileRead.ReadWaveData(path, fmt, ref buf, 10, 100));
@@ -76,7 +76,7 @@ namespace Tests
                 new object[] { fmt.FormatId, fmt.ChannelNum, fmt.Frequency, fmt.SoundDataLength });
             Wav.Write(path, 7, 1, 8000, 8, Enumerable.Repeat((byte)0xFF, 800).ToArray());
             Assert.True(CSoundFileRead.ReadFileHeader(path, ref fmt));
-            Assert.Equal(CWaveHeader.FormatId.MuLaw, fmt.FormatId);
+            Assert.Equal(CWaveHeader.FormatId.WaveFormatULaw, fmt.FormatId);
             Assert.Equal(CWaveHeader.BitPerSample.Bit8, fmt.BitPerSample);
             Assert.Equal(800u, fmt.SoundDataLength);
             File.WriteAllText(path, "not a wave file");
@@ -88,8 +88,8 @@ namespace Tests
         [Fact]
         public void FormatFlagsMapToTheirFormats()
         {
-            Assert.Equal(CWaveHeader.FormatFlag.Private8KUSER, CWaveHeader.GetFormatFlag(CWaveHeader.FormatId.WaveFormatPCM, CWaveHeader.Frequency.Frequency_16kHz));
-            Assert.Equal(CWaveHeader.FormatFlag.Wav8KMonoULAW, CWaveHeader.GetFormatFlag(CWaveHeader.FormatId.WaveFormatULaw, CWaveHeader.Frequency.Freq8000));
+            Assert.Equal(CWaveHeader.FormatFlag.RISA_16kHz, CWaveHeader.GetFormatFlag(CWaveHeader.FormatId.WaveFormatPCM, CWaveHeader.Frequency.Frequency_16kHz));
+            Assert.Equal(CWaveHeader.FormatFlag.Wav8KMonoULAW, CWaveHeader.GetFormatFlag(CWaveHeader.FormatId.WaveFormatULaw, CWaveHeader.Frequency.Frequency_8kHz));
             Assert.Equal(CWaveHeader.Frequency.Frequency_16kHz, CWaveHeader.FormatFlagToFs(CWaveHeader.FormatFlag.RISA_16kHz));
             Assert.Equal(CWaveHeader.BitPerSample.Bit8, CWaveHeader.FormatFlagToBPS(CWaveHeader.FormatFlag.Wav8KMonoULAW));
             Assert.Throws<NotSupportedException>(() => CWaveHeader.GetFormatFlag(CWaveHeader.FormatId.WaveFormatPCM, CWaveHeader.Frequency.Frequency_44kHz));
@@ -115,11 +115,11 @@ namespace Tests
         [Fact]
         public void SilencePadsToAWholeSecond()
         {
-            var pad = CCommonLogic.NonSoundAlignment(3000, CWaveHeader.FormatId.WaveFormatULaw, CWaveHeader.ChannelNum.Mono, CWaveHeader.Frequency.Freq8000, CWaveHeader.BitPerSample.Bit8);
+            var pad = CCommonLogic.NonSoundAlignment(3000, CWaveHeader.FormatId.WaveFormatULaw, CWaveHeader.ChannelNum.Monaural, CWaveHeader.Frequency.Frequency_8kHz, CWaveHeader.BitPerSample.Bit8);
             Assert.Equal(5000, pad.Length);
             Assert.All(pad, b => Assert.Equal(0xFF, b));
-            Assert.Empty(CCommonLogic.NonSoundAlignment(32000, CWaveHeader.FormatId.WaveFormatPCM, CWaveHeader.ChannelNum.Mono, CWaveHeader.Frequency.Frequency_16kHz, CWaveHeader.BitPerSample.BPS16));
-            var top = CCommonLogic.MakeSilentSound(CWaveHeader.FormatId.WaveFormatPCM, CWaveHeader.ChannelNum.Mono, CWaveHeader.Frequency.Frequency_16kHz, CWaveHeader.BitPerSample.BPS16);
+            Assert.Empty(CCommonLogic.NonSoundAlignment(32000, CWaveHeader.FormatId.WaveFormatPCM, CWaveHeader.ChannelNum.Monaural, CWaveHeader.Frequency.Frequency_16kHz, CWaveHeader.BitPerSample.BPS16));
+            var top = CCommonLogic.MakeSilentSound(CWaveHeader.FormatId.WaveFormatPCM, CWaveHeader.ChannelNum.Monaural, CWaveHeader.Frequency.Frequency_16kHz, CWaveHeader.BitPerSample.BPS16);
             Assert.True(top.Length > 0 && top.Length % 2 == 0 && top.All(b => b == 0));
         }
 

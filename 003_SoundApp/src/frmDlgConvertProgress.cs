@@ -169,8 +169,8 @@ namespace SoundApp
                                                                                              (TS_500PC.SoundLogic.CWaveHeader.ChannelType)CDefines.CHANNEL_TYPE,
                                                                                              this._OutputChannelId,
                                                                                              this._ConvertFormat.ChannelNum,
-                                                                                             TS_500PC.SoundLogic.CWaveHeader.ProtectFlag.Clear,
-                                                                                             TS_500PC.SoundLogic.CWaveHeader.ObnovikFlag.Clear,
+                                                                                             TS_500PC.SoundLogic.CWaveHeader.ProtectFlag.NoProtect,
+                                                                                             TS_500PC.SoundLogic.CWaveHeader.ObnovikFlag.NotObnovik,
                                                                                              TS_500PC.SoundLogic.CWaveHeader.CreateFlag.Other);
 
             byte[] non_sound_header = wave_header.GetPrivateFileHeader();

@@ -224,9 +224,9 @@ namespace SoundApp
             // SoundPlayCmp
             // 
             this.SoundPlayCmp.BitPerSample = TS_500PC.SoundLogic.CWaveHeader.BitPerSample.Bit8;
-            this.SoundPlayCmp.ChannelNum = TS_500PC.SoundLogic.CWaveHeader.ChannelNum.Mono;
-            this.SoundPlayCmp.FormatId = TS_500PC.SoundLogic.CWaveHeader.FormatId.MuLaw;
-            this.SoundPlayCmp.Freaquency = TS_500PC.SoundLogic.CWaveHeader.Frequency.Freq8000;
+            this.SoundPlayCmp.ChannelNum = TS_500PC.SoundLogic.CWaveHeader.ChannelNum.Monaural;
+            this.SoundPlayCmp.FormatId = TS_500PC.SoundLogic.CWaveHeader.FormatId.WaveFormatULaw;
+            this.SoundPlayCmp.Freaquency = TS_500PC.SoundLogic.CWaveHeader.Frequency.Frequency_8kHz;
             this.SoundPlayCmp.Location = new System.Drawing.Point(395, 80);
             this.SoundPlayCmp.MessageChannel = 1;
             this.SoundPlayCmp.Name = "SoundPlayCmp";

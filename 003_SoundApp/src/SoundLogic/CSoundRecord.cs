@@ -415,8 +415,8 @@ namespace SoundApp.SoundLogic
 
             //WAVEヘッダー作成
             CWaveHeader WaveHeader = new CWaveHeader(CWaveHeader.ProdactName.DR_HRIa, (uint)RecordLength,
-                CWaveHeader.FormatFlag.AD48_16, CWaveHeader.ChannelType.Mono, channel, CWaveHeader.ChannelNum.Mono,
-                CWaveHeader.ProtectFlag.NotProtect, CWaveHeader.ObnovikFlag.NotObnovik, CWaveHeader.CreateFlag.ThreeTwentyEx);
+                CWaveHeader.FormatFlag.AD48_16, CWaveHeader.ChannelType.MONO, channel, CWaveHeader.ChannelNum.Monaural,
+                CWaveHeader.ProtectFlag.NoProtect, CWaveHeader.ObnovikFlag.NotObnovik, CWaveHeader.CreateFlag.ThreeTwentyEx);
             bool bWriteCheck = true;
             byte[] PrivateFileHeader = WaveHeader.GetPrivateFileHeader();
             FileStream WaveReader = new FileStream(CDefines.TempRecordFile, FileMode.Open);

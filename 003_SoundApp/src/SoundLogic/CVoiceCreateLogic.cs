@@ -151,7 +151,7 @@ namespace SoundApp.SoundLogic
             //! ファイルストリームを開く
             System.IO.FileStream fs = new System.IO.FileStream(file, System.IO.FileMode.Create);
             //! 書き込み前のサイレンスデータ
-            byte[] top = CCommonLogic.MakeSilentSound(CWaveHeader.FormatFlagToFormatId(format), CWaveHeader.ChannelNum.SINGLE, CWaveHeader.FormatFlagToFs(format), CWaveHeader.FormatFlagToBPS(format));
+            byte[] top = CCommonLogic.MakeSilentSound(CWaveHeader.FormatFlagToFormatId(format), CWaveHeader.ChannelNum.Monaural, CWaveHeader.FormatFlagToFs(format), CWaveHeader.FormatFlagToBPS(format));
             fs.Write(top, 0, top.Length);
 
             // This call passes null text and a null buffer only to get the chunk size in size,
@@ -205,7 +205,7 @@ namespace SoundApp.SoundLogic
             // full length.
             this.CreateLength += top.Length;
             //! 書き込み後にサイレンスデータで切りのいいところで終わらせる
-            byte[] bottom = CCommonLogic.NonSoundAlignment((uint)CreateLength, CWaveHeader.FormatFlagToFormatId(format), CWaveHeader.ChannelNum.SINGLE, CWaveHeader.FormatFlagToFs(format), CWaveHeader.FormatFlagToBPS(format));
+            byte[] bottom = CCommonLogic.NonSoundAlignment((uint)CreateLength, CWaveHeader.FormatFlagToFormatId(format), CWaveHeader.ChannelNum.Monaural, CWaveHeader.FormatFlagToFs(format), CWaveHeader.FormatFlagToBPS(format));
             fs.Write(bottom, 0, bottom.Length);
             this.CreateLength += bottom.Length;
 
@@ -253,11 +253,11 @@ namespace SoundApp.SoundLogic
         public bool CopyRawFileToPrivateFile(string raw_file, string pri_file, int channel, CWaveHeader.FormatFlag format,string sentence)
         {
             //! チャンネル情報
-            CWaveHeader.ChannelNum channel_num = (CWaveHeader.ChannelNum)CWaveHeader.ChannelType.MONO;
+            CWaveHeader.ChannelNum channel_num = CWaveHeader.ChannelNum.Monaural;
             //! サンプリング周波数
-            CWaveHeader.Frequency hertz = (CWaveHeader.Frequency)CWaveHeader.Fs.Fs8K;
+            CWaveHeader.Frequency hertz = CWaveHeader.Frequency.Frequency_8kHz;
             //! ビット数
-            CWaveHeader.BitPerSample bitPerSample = (CWaveHeader.BitPerSample)CWaveHeader.BitPerSample.BPS16;
+            CWaveHeader.BitPerSample bitPerSample = CWaveHeader.BitPerSample.BPS16;
             FileStream wfs, ofs;
 
             try
@@ -293,7 +293,7 @@ namespace SoundApp.SoundLogic
                 format,
                 CWaveHeader.ChannelType.MONO,
                 channel,
-                CWaveHeader.ChannelNum.SINGLE,
+                CWaveHeader.ChannelNum.Monaural,
                 CWaveHeader.ProtectFlag.NoProtect,
                 CWaveHeader.ObnovikFlag.obnovik_locale,
                 CWaveHeader.CreateFlag.text_song
@@ -363,7 +363,7 @@ namespace SoundApp.SoundLogic
                     return -1;
                 case CWaveHeader.FormatFlag.Wav8KMonoADPCM:
                     return -1;
-                case CWaveHeader.FormatFlag.Private8KUSER:
+                case CWaveHeader.FormatFlag.RISA_16kHz:
                     return (int)VoiceText.vt_jpn.vt_buffer_api_fmt.VT_BUFFER_API_FMT_PCM_16K_16bit_MONO;
                 case CWaveHeader.FormatFlag.ASRPC8KNPCM:
                     return -1;
@@ -394,7 +394,7 @@ namespace SoundApp.SoundLogic
                     return -1;
                 case CWaveHeader.FormatFlag.Wav8KMonoADPCM:
                     return -1;
-                case CWaveHeader.FormatFlag.Private8KUSER:
+                case CWaveHeader.FormatFlag.RISA_16kHz:
                     return (int)VoiceText.vt_jpn.vt_file_api_fmt.VT_FILE_API_FMT_WAV_16K_MONO;
                 case CWaveHeader.FormatFlag.ASRPC8KNPCM:
                     return -1;

@@ -80,9 +80,9 @@ namespace TS_500PC.Control
             InitializeComponent();
             _Callback = WaveOutCallback;
             BitPerSample = CWaveHeader.BitPerSample.Bit8;
-            ChannelNum = CWaveHeader.ChannelNum.Mono;
-            FormatId = CWaveHeader.FormatId.MuLaw;
-            Freaquency = CWaveHeader.Frequency.Freq8000;
+            ChannelNum = CWaveHeader.ChannelNum.Monaural;
+            FormatId = CWaveHeader.FormatId.WaveFormatULaw;
+            Freaquency = CWaveHeader.Frequency.Frequency_8kHz;
         }
 
         /// <summary>

@@ -19,14 +19,13 @@ namespace TS_500PC.SoundLogic
             Wav8KMonoULAW,
             Wav8KMonoALAW,
             Wav8KMonoADPCM,
-            Private8KUSER,
+            //! 音声合成(16kHz 16bit PCM)
+            RISA_16kHz,
             ASRPC8KNPCM,
             ASRPC8KN,
             ASRPC8KCPCM,
             ASRPC8KC,
             AD48_16,
-            //! 音声合成(16kHz 16bit PCM)
-            RISA_16kHz = Private8KUSER,
         }
 
         //! WAVE フォーマットタグ
@@ -35,25 +34,18 @@ namespace TS_500PC.SoundLogic
             WaveFormatPCM = 1,
             WaveFormatALaw = 6,
             WaveFormatULaw = 7,
-            MULAW = WaveFormatULaw,
-            MuLaw = WaveFormatULaw,
         }
 
         //! チャンネル数
         public enum ChannelNum
         {
             Monaural = 1,
-            Mono = Monaural,
-            MONO = Monaural,
-            SINGLE = Monaural,
         }
 
         //! サンプリング周波数(Hz)
         public enum Frequency
         {
             Frequency_8kHz = 8000,
-            FREQ_8000 = Frequency_8kHz,
-            Freq8000 = Frequency_8kHz,
             Frequency_16kHz = 16000,
             Frequency_22kHz = 22050,
             Frequency_44kHz = 44100,
@@ -63,19 +55,12 @@ namespace TS_500PC.SoundLogic
         public enum BitPerSample
         {
             Bit8 = 8,
-            BIT_8 = Bit8,
             BPS16 = 16,
         }
 
         public enum ChannelType
         {
             MONO = 1,
-            Mono = MONO,
-        }
-
-        public enum Fs
-        {
-            Fs8K = 8000,
         }
 
         public enum ProdactName
@@ -86,15 +71,12 @@ namespace TS_500PC.SoundLogic
 
         public enum ProtectFlag
         {
-            Clear = 0,
-            NoProtect = Clear,
-            NotProtect = Clear,
+            NoProtect = 0,
         }
 
         public enum ObnovikFlag
         {
-            Clear = 0,
-            NotObnovik = Clear,
+            NotObnovik = 0,
             obnovik_locale = 1,
         }
 
@@ -127,7 +109,7 @@ namespace TS_500PC.SoundLogic
             Tuple.Create(FormatFlag.Raw8KMonoPCM, FormatId.WaveFormatPCM, Frequency.Frequency_8kHz, BitPerSample.BPS16),
             Tuple.Create(FormatFlag.Wav8KMonoULAW, FormatId.WaveFormatULaw, Frequency.Frequency_8kHz, BitPerSample.Bit8),
             Tuple.Create(FormatFlag.Wav8KMonoALAW, FormatId.WaveFormatALaw, Frequency.Frequency_8kHz, BitPerSample.Bit8),
-            Tuple.Create(FormatFlag.Private8KUSER, FormatId.WaveFormatPCM, Frequency.Frequency_16kHz, BitPerSample.BPS16),
+            Tuple.Create(FormatFlag.RISA_16kHz, FormatId.WaveFormatPCM, Frequency.Frequency_16kHz, BitPerSample.BPS16),
         };
 
         //! 独自情報チャンクのID
