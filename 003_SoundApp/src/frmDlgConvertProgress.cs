@@ -375,7 +375,7 @@ namespace SoundApp
                         }
                         sampling_count = 0;
 
-                        _OutputLength += (int)convert_sample_size;
+                        _OutputLength += convert_sample_size;
 
                         if (_OutputLength % output_data.Length == 0)
                         {
@@ -471,7 +471,7 @@ namespace SoundApp
                         this._FileWriter.Write(input_buffer, (int)(i % 28800000), (int)(_OriginFormat.SoundDataLength - i));
 
                         // ダミーデータの挿入
-                        byte[] dummy_data = TS_500PC.SoundLogic.CCommonLogic.NonSoundAlignment((uint)_OriginFormat.SoundDataLength, _ConvertFormat.FormatId, _ConvertFormat.ChannelNum, _ConvertFormat.Frequency, _ConvertFormat.BitPerSample); 
+                        byte[] dummy_data = TS_500PC.SoundLogic.CCommonLogic.NonSoundAlignment(_OriginFormat.SoundDataLength, _ConvertFormat.FormatId, _ConvertFormat.ChannelNum, _ConvertFormat.Frequency, _ConvertFormat.BitPerSample); 
 
                         this._FileWriter.Write(dummy_data, 0, dummy_data.Length);
 

@@ -112,7 +112,7 @@ namespace SoundApp.SoundLogic
                 // largest absolute sample after conversion, so it lies between 0 and 32768.
                 for (int nPos = 0; nPos < SoundBuffer[RecordingBufferID].Length; nPos++)
                 {
-                    nSample = Math.Abs((short)CCommonLogic.ULawToPCM(SoundBuffer[RecordingBufferID][nPos]));
+                    nSample = Math.Abs(CCommonLogic.ULawToPCM(SoundBuffer[RecordingBufferID][nPos]));
                     if (nMaxSample < nSample)
                         nMaxSample = nSample;
                 }
@@ -421,7 +421,7 @@ namespace SoundApp.SoundLogic
             byte[] PrivateFileHeader = WaveHeader.GetPrivateFileHeader();
             FileStream WaveReader = new FileStream(CDefines.TempRecordFile, FileMode.Open);
             //ファイルに書きこむ前に空き容量確認
-            DriveInfo drive = new DriveInfo(Path.GetPathRoot(file).ToString());
+            DriveInfo drive = new DriveInfo(Path.GetPathRoot(file));
             // The check covers the audio plus the header. When space is short, nothing is written
             // and the empty target file is deleted further down.
             if (drive.AvailableFreeSpace >= (long)RecordLength + PrivateFileHeader.Length)

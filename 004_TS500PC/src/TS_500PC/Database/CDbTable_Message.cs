@@ -177,8 +177,8 @@ namespace TS_500PC.Database
 
 							// The Select lambda assigns the comment to every row whose channel id
 							// matches; ToArray is what forces that to run, since Select is lazy
-							// and nothing happens without it. The array itself is unused.
-							var nums = (messageTbl.Where(x => x.MessageChannelId == MesCh).Select(y => y.MessageChannelName = Comment)).ToArray();
+							// and nothing happens without it.
+							messageTbl.Where(x => x.MessageChannelId == MesCh).Select(y => y.MessageChannelName = Comment).ToArray();
 						}
 
 						Console.WriteLine(reader["fldCh"] + " " + reader["fldComment"]);
