@@ -308,7 +308,7 @@ namespace IVR_2430II_UPDATE
         /// <returns></returns>
         private int CheckAppVer(string UpdateApp, string CheckApp)
         {
-            int ret = 0;
+            int ret = CODE_SUCCESS;
 
             if (FileIO.FileSystem.FileExists(UpdateApp))
             {
@@ -322,12 +322,12 @@ namespace IVR_2430II_UPDATE
                     // ファイルのバージョンを比較
                     if (UpdateAppInfo.FileVersion != CheckAppInfo.FileVersion)
                     {
-                        ret = 1;
+                        ret = CODE_VERSION;
                     }
                 }
                 else
                 {
-                    ret = 2;
+                    ret = CODE_NO_INSTALL;
                 }
             }
             return ret;

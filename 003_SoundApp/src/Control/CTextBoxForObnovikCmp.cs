@@ -1435,7 +1435,7 @@ namespace SoundApp.Control
                 picBmp[i] = new Bitmap(_CharSize * _CharNumByLine, _CharSize);
                 g[i] = Graphics.FromImage(picBmp[i]);
             }
-            Pen p = new Pen(Color.Black, 3);
+            Pen p = new Pen(Color.Black, DEFAULT_PEN_SIZE);
 
             foreach (CTagListElement element in tag_list) {
                 CTagListElement.VTML_TagSet tag_set = element.Tag;

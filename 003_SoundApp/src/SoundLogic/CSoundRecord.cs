@@ -86,8 +86,8 @@ namespace SoundApp.SoundLogic
                 if (RecordStatus == RecordState.Recording)
                 {
                     //現状の録音バッファの書き込みポインタを取得
-                    TimeStructur.wType = 4;
-                    // wType 4 asks for the position in bytes, so cb is a byte count since the
+                    TimeStructur.wType = (uint)TimeType.TIME_BYTES;
+                    // TIME_BYTES asks for the position in bytes, so cb is a byte count since the
                     // start.
                     waveInGetPosition(WaveInHandler, ref TimeStructur, (uint)Marshal.SizeOf(typeof(MMTIME)));
 
@@ -350,7 +350,7 @@ namespace SoundApp.SoundLogic
             StringBuilder strMessage = new StringBuilder(256);
 
             //現状の録音バッファの書き込みポインタを取得
-            TimeStructur.wType = 4;
+            TimeStructur.wType = (uint)TimeType.TIME_BYTES;
             // The position is read before reset because reset sets it back to zero.
             waveInGetPosition(WaveInHandler, ref TimeStructur, (uint)Marshal.SizeOf(typeof(MMTIME)));
             //書き込み停止フラグ出力

@@ -30,7 +30,6 @@ namespace TS_500PC.Control
         }
 
         private const int WOM_DONE = 0x3BD;
-        private const int TIME_MS = 1;
 
         public CWaveHeader.BitPerSample BitPerSample { get; set; }
         public CWaveHeader.ChannelNum ChannelNum { get; set; }
@@ -206,7 +205,7 @@ namespace TS_500PC.Control
                 return;
             }
             MMTIME time = new MMTIME();
-            time.wType = TIME_MS;
+            time.wType = (uint)TimeType.TIME_MS;
             waveOutGetPosition(_WaveOut, ref time, (uint)Marshal.SizeOf(typeof(MMTIME)));
             tbrTime.Value = Math.Min(tbrTime.Maximum, (int)time.ms);
             lblTime.Text = FormatTime(tbrTime.Value);
