@@ -454,16 +454,16 @@ namespace IVR_2430II_UPDATE
                     // catch reports NOREG.
                     foreach (var appkeyname in basekey.GetSubKeyNames())
                     {
-                        using (RegistryKey apkkey = Registry.LocalMachine.OpenSubKey(String.Format("{0}\\{1}", REGIST_SEARCH_BASE_PATH, appkeyname), true))
+                        using (RegistryKey appkey = Registry.LocalMachine.OpenSubKey(String.Format("{0}\\{1}", REGIST_SEARCH_BASE_PATH, appkeyname), true))
                         {
-                            if (apkkey != null)
+                            if (appkey != null)
                             {
-                                if ((string)apkkey.GetValue(REGIST_SEARCH_DISPLAY_NAME, null) == REGIST_TARGET_APP_NAME)
+                                if ((string)appkey.GetValue(REGIST_SEARCH_DISPLAY_NAME, null) == REGIST_TARGET_APP_NAME)
                                 {
                                     // When the stored version already equals this updater's version,
                                     // _InstallPath is left unset and nothing is written, even in write
                                     // mode.
-                                    if ((string)apkkey.GetValue(REGIST_SEARCH_DISPLAY_VERSION, null) == REGIST_UPDATE_VERSION)
+                                    if ((string)appkey.GetValue(REGIST_SEARCH_DISPLAY_VERSION, null) == REGIST_UPDATE_VERSION)
                                     {
                                         ret = RegRet.NG_ALREADY;
                                     }
@@ -474,12 +474,12 @@ namespace IVR_2430II_UPDATE
                                         // plus "IVR-2430IIPC.exe" gives "C:\Prog\IVR-2430IIPC.exe". A
                                         // missing value leaves _InstallPath null, and every target
                                         // path then starts at the bare file name.
-                                        _InstallPath = (string)apkkey.GetValue(REGIST_SEARCH_INSTALLLOCATION, null);
+                                        _InstallPath = (string)appkey.GetValue(REGIST_SEARCH_INSTALLLOCATION, null);
                                         if (type == REG_WRITE)
                                         {
                                             // Only the version value is written. Name and install
                                             // location stay as they are.
-                                            apkkey.SetValue(REGIST_SEARCH_DISPLAY_VERSION, REGIST_UPDATE_VERSION, RegistryValueKind.String);
+                                            appkey.SetValue(REGIST_SEARCH_DISPLAY_VERSION, REGIST_UPDATE_VERSION, RegistryValueKind.String);
                                         }
                                         ret = RegRet.OK;
                                     }

@@ -286,15 +286,15 @@ namespace SoundApp
         /// <returns></returns>
         private bool ConvertPCM(ref byte[] output_data)
         {
-            SoundApp.SoundLogic.CIIRFilter chyaka = new SoundApp.SoundLogic.CIIRFilter(this._ConvertFormat.Frequency);
-            chyaka.Init();
+            SoundApp.SoundLogic.CIIRFilter iir_filter = new SoundApp.SoundLogic.CIIRFilter(this._ConvertFormat.Frequency);
+            iir_filter.Init();
 
             // Each input sample is fed to the filter oversampling times, and every downsampling-th
             // filter output is kept. Both are integer divisions, so ConvertSamplingBase must be an
             // exact multiple of both rates or the output rate drifts. If the base is 3x the input
             // rate and 6x the output rate, two input samples yield one output sample.
-            int oversampling = chyaka.ConvertSamplingBase / (int)_OriginFormat.Frequency;
-            int downsampling = chyaka.ConvertSamplingBase / (int)_ConvertFormat.Frequency;
+            int oversampling = iir_filter.ConvertSamplingBase / (int)_OriginFormat.Frequency;
+            int downsampling = iir_filter.ConvertSamplingBase / (int)_ConvertFormat.Frequency;
 
             int sampling_count = 0;
 
@@ -348,7 +348,7 @@ namespace SoundApp
                 for (int j = 0; j < oversampling; j++)
                 {
                     // PCMデータに変換
-                    pcm_data = TS_500PC.SoundLogic.CCommonLogic.DoubleToPCM(chyaka.CalcurateIIR(input_data));
+                    pcm_data = TS_500PC.SoundLogic.CCommonLogic.DoubleToPCM(iir_filter.CalcurateIIR(input_data));
 
                     sampling_count++;
 

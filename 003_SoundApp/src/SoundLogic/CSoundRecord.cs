@@ -130,8 +130,8 @@ namespace SoundApp.SoundLogic
 
             WaveStructur = new WAVEHDR[RingBufferNum];
             WaveStructPtr = new IntPtr[RingBufferNum];
-            for (int nCh = 0; nCh < RingBufferNum; nCh++)
-                WaveStructPtr[nCh] = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WAVEHDR)));
+            for (int nBuf = 0; nBuf < RingBufferNum; nBuf++)
+                WaveStructPtr[nBuf] = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WAVEHDR)));
 
             TimeStructur = new MMTIME();
             RecordLength = 0;
@@ -149,16 +149,16 @@ namespace SoundApp.SoundLogic
             StringBuilder strMessage = new StringBuilder(256);
 
 
-            for (int nCh = 0; nCh < RingBufferNum; nCh++)
+            for (int nBuf = 0; nBuf < RingBufferNum; nBuf++)
             {//バッファの確保
                 // One buffer holds 100 ms of audio: channels × frequency × bytes per sample / 10.
                 // For example, mono 8000 Hz at 8 bits gives 1 × 8000 × 1 × 100 / 1000 = 800 bytes.
-                SoundBuffer[nCh] = new byte[(int)FormatInfo.ChannelNum * (int)FormatInfo.Frequency *
+                SoundBuffer[nBuf] = new byte[(int)FormatInfo.ChannelNum * (int)FormatInfo.Frequency *
                     ((int)FormatInfo.BitPerSample / 8) * 100 / 1000];
                 // Buffers start filled with 255, so Level reads them through ULawToPCM before any
                 // data has arrived.
-                for (int nPos = 0; nPos < SoundBuffer[nCh].Length; nPos++)
-                    SoundBuffer[nCh][nPos] = 255;
+                for (int nPos = 0; nPos < SoundBuffer[nBuf].Length; nPos++)
+                    SoundBuffer[nBuf][nPos] = 255;
             }
 
             //録音ドライバOpen
@@ -177,20 +177,20 @@ namespace SoundApp.SoundLogic
                 return false;
             }
 
-            for (int ch = 0; ch < RingBufferNum; ch++)
+            for (int nBuf = 0; nBuf < RingBufferNum; nBuf++)
             {
                 //録音バッファ作成
-                WaveStructur[ch].lpData = Marshal.AllocCoTaskMem(SoundBuffer[ch].Length);
-                Marshal.Copy(SoundBuffer[ch], 0, WaveStructur[ch].lpData, SoundBuffer[ch].Length);
-                WaveStructur[ch].dwBufferLength = (uint)SoundBuffer[ch].Length;
-                WaveStructur[ch].dwFlags = 0;
+                WaveStructur[nBuf].lpData = Marshal.AllocCoTaskMem(SoundBuffer[nBuf].Length);
+                Marshal.Copy(SoundBuffer[nBuf], 0, WaveStructur[nBuf].lpData, SoundBuffer[nBuf].Length);
+                WaveStructur[nBuf].dwBufferLength = (uint)SoundBuffer[nBuf].Length;
+                WaveStructur[nBuf].dwFlags = 0;
                 // The header struct is copied into unmanaged memory because the driver keeps and
-                // updates the pointer until unprepare; later changes to WaveStructur[ch] do not
+                // updates the pointer until unprepare; later changes to WaveStructur[nBuf] do not
                 // reach the driver unless they are copied again.
-                Marshal.StructureToPtr(WaveStructur[ch], WaveStructPtr[ch], true);
+                Marshal.StructureToPtr(WaveStructur[nBuf], WaveStructPtr[nBuf], true);
 
                 //録音バッファ登録
-                nRetValue = waveInPrepareHeader(WaveInHandler, WaveStructPtr[ch],
+                nRetValue = waveInPrepareHeader(WaveInHandler, WaveStructPtr[nBuf],
                     (uint)Marshal.SizeOf(typeof(WAVEHDR)));
                 if (nRetValue != 0)
                 {
@@ -200,7 +200,7 @@ namespace SoundApp.SoundLogic
                     StopMonitor(); //開いたデバイスとバッファを解放
                     return false;
                 }
-                nRetValue = waveInAddBuffer(WaveInHandler, WaveStructPtr[ch],
+                nRetValue = waveInAddBuffer(WaveInHandler, WaveStructPtr[nBuf],
                     (uint)Marshal.SizeOf(typeof(WAVEHDR)));
                 if (nRetValue != 0)
                 {
@@ -323,20 +323,20 @@ namespace SoundApp.SoundLogic
 
             RecordingThread.Abort();
 
-            for (int nCh = 0; nCh < RingBufferNum; nCh++)
+            for (int nBuf = 0; nBuf < RingBufferNum; nBuf++)
             {//バッファの解放
-                waveInUnprepareHeader(WaveInHandler, WaveStructPtr[nCh],
+                waveInUnprepareHeader(WaveInHandler, WaveStructPtr[nBuf],
                     (uint)Marshal.SizeOf(typeof(WAVEHDR)));
             }
 
             waveInClose(WaveInHandler);
 
-            for (int ch = 0; ch < RingBufferNum; ch++)
+            for (int nBuf = 0; nBuf < RingBufferNum; nBuf++)
             {//録音バッファ破棄
-                if (WaveStructur[ch].lpData != IntPtr.Zero)
+                if (WaveStructur[nBuf].lpData != IntPtr.Zero)
                 {
-                    Marshal.FreeCoTaskMem(WaveStructur[ch].lpData);
-                    WaveStructur[ch].lpData = IntPtr.Zero;
+                    Marshal.FreeCoTaskMem(WaveStructur[nBuf].lpData);
+                    WaveStructur[nBuf].lpData = IntPtr.Zero;
                 }
             }
 
@@ -345,7 +345,7 @@ namespace SoundApp.SoundLogic
 
         private bool StopRecord(string file, int channel)
         {
-            int nCh;
+            int nBuf;
             int nRetValue, nSizeCount = 0;
             StringBuilder strMessage = new StringBuilder(256);
 
@@ -443,17 +443,17 @@ namespace SoundApp.SoundLogic
             }
 
 
-            for (nCh = 0; nCh < RingBufferNum; nCh++)
+            for (nBuf = 0; nBuf < RingBufferNum; nBuf++)
             {//バッファの解放
                 // Headers must be unprepared before waveInClose; the memory is freed only after
                 // the driver has let go of the header.
-                waveInUnprepareHeader(WaveInHandler, WaveStructPtr[nCh],
+                waveInUnprepareHeader(WaveInHandler, WaveStructPtr[nBuf],
                     (uint)Marshal.SizeOf(typeof(WAVEHDR)));
 
-                if (WaveStructur[nCh].lpData != IntPtr.Zero)
+                if (WaveStructur[nBuf].lpData != IntPtr.Zero)
                 {//録音バッファ破棄
-                    Marshal.FreeCoTaskMem(WaveStructur[nCh].lpData);
-                    WaveStructur[nCh].lpData = IntPtr.Zero;
+                    Marshal.FreeCoTaskMem(WaveStructur[nBuf].lpData);
+                    WaveStructur[nBuf].lpData = IntPtr.Zero;
                 }
             }
 
@@ -489,8 +489,8 @@ namespace SoundApp.SoundLogic
                 // StopLengthOver and error states last only until the device is closed.
                 case WaveInMessage.CLOSE:
                     RecordStatus = RecordState.Waiting;
-                    for (int nCh = 0; nCh < RingBufferNum; nCh++)
-                        SoundBuffer[nCh] = null;
+                    for (int nBuf = 0; nBuf < RingBufferNum; nBuf++)
+                        SoundBuffer[nBuf] = null;
                     WaveInHandler = IntPtr.Zero;
                     WritingBufferID = 0;
                     RecordingBufferID = 0;

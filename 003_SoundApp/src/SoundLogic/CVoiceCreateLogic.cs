@@ -673,24 +673,24 @@ namespace SoundApp.SoundLogic
 
             // コピーリスト作成
             this.CopyTagList.Clear();
-            CTagListElement connector;
-            CTagListElement tmp = null;
+            CTagListElement copy_tag;
+            CTagListElement start_tag = null;
 
             foreach (var tag in from x in copy_list
                                 where (start_index <= x.InsertIndex) &&
                                       (x.InsertIndex <= (start_index + copy_char_num))
                                 select x)
             {
-                connector = new CTagListElement(tag);
+                copy_tag = new CTagListElement(tag);
 
                 //endindexが選択中の範囲外ならその値をセットする
-                connector.InsertIndex -= start_index;
-                connector.EndIndex -= start_index;
+                copy_tag.InsertIndex -= start_index;
+                copy_tag.EndIndex -= start_index;
 
                 // Tags running past the selection are clipped to its length.
-                if (connector.EndIndex > copy_char_num)
+                if (copy_tag.EndIndex > copy_char_num)
                 {
-                    connector.EndIndex = copy_char_num;
+                    copy_tag.EndIndex = copy_char_num;
                 }
 
                 switch (tag.Type)
@@ -700,10 +700,10 @@ namespace SoundApp.SoundLogic
                         // it is left out.
                         if (tag.InsertIndex != (start_index + copy_char_num))
                         {
-                            // 夕グリストに追加
-                            this.CopyTagList.Add(connector);
+                            // タグリストに追加
+                            this.CopyTagList.Add(copy_tag);
 
-                            // 終了夕グがリストになければ追加しておく
+                            // 終了タグがリストになければ追加しておく
                             if (copy_list.Any(x => x.InsertIndex == tag.EndIndex && x.Tag == tag.Tag && x.Type == CTagListElement.VTML_TagType.End) == false)  //作成タイプがEndTagのとき
                             {
                                 // The added end tag sits at the selection end, copy_char_num.
@@ -717,16 +717,16 @@ namespace SoundApp.SoundLogic
                         // text, so it is left out.
                         if (tag.InsertIndex != start_index)
                         {
-                            // 夕グリストに追加
-                            this.CopyTagList.Add(connector);
+                            // タグリストに追加
+                            this.CopyTagList.Add(copy_tag);
 
-                            // 始点夕グがリストになければ追加しておく
+                            // 始点タグがリストになければ追加しておく
                             if (copy_list.Any(x => x.EndIndex == tag.EndIndex && x.Tag == tag.Tag && x.Type == CTagListElement.VTML_TagType.Start) == false)   //始点タグの位置取得
                             {
                                 // タグリスト全体の中から該当するタグを見つける
-                                tmp = VtmlTagList.FirstOrDefault(x => x.EndIndex == tag.EndIndex && x.Tag == tag.Tag && x.Type == CTagListElement.VTML_TagType.Start);
-                                // スタードタグを0からにする（記号も含めてタグ全体を入れ込む）
-                                this.CopyTagList.Add(new CTagListElement(tag.Tag, tmp.Value, 0, connector.EndIndex));
+                                start_tag = VtmlTagList.FirstOrDefault(x => x.EndIndex == tag.EndIndex && x.Tag == tag.Tag && x.Type == CTagListElement.VTML_TagType.Start);
+                                // スタートタグを0からにする（記号も含めてタグ全体を入れ込む）
+                                this.CopyTagList.Add(new CTagListElement(tag.Tag, start_tag.Value, 0, copy_tag.EndIndex));
                             }
                         }
                         break;
@@ -735,7 +735,7 @@ namespace SoundApp.SoundLogic
                         // end is kept.
                         if (tag.InsertIndex != start_index)
                         {
-                            this.CopyTagList.Add(connector);
+                            this.CopyTagList.Add(copy_tag);
                         }
                         break;
                     default:
@@ -749,7 +749,7 @@ namespace SoundApp.SoundLogic
         /// <param name="insert_char_num"></param>
         public void PasteTag(int insert_index, int insert_char_num)
         {
-            // 既存の夕グ処理
+            // 既存のタグ処理
             this.VtmlTagList.SplitTag(insert_index, insert_char_num);
             //! 貼り付けるタグ
             CTagListElement copy;
