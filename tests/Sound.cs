@@ -154,7 +154,7 @@ namespace Tests
             l.AddTagSet(E.VTML_TagSet.AccentList, 8, 2, 6, E.PauseTypeList.NONE);
             l.AddTagSet(E.VTML_TagSet.Pause, 500, 4, -1, E.PauseTypeList.中程度の長さのポーズ);
             Assert.Equal("0S2-6:8 1N4--1:500 0E6-6:-1", Dump(l));
-            Assert.Equal(E.VTML_TagType.終了, l.Single(x => x.Tag == E.VTML_TagSet.ポーズ).Type);
+            Assert.Equal(E.VTML_TagType.None, l.Single(x => x.Tag == E.VTML_TagSet.ポーズ).Type);
             // アクセント範囲の途中を外すと前後に分かれる
             l.Delete(E.VTML_TagSet.ACCENT, 3, 5);
             Assert.Equal("0S2-3:8 0E3-3:-1 1N4--1:500 0S5-6:8 0E6-6:-1", Dump(l));

@@ -1538,7 +1538,7 @@ namespace SoundApp.Control
                             img = Resources.TS500メッセージ編集_ポーズ間隔1;
                             break;
                     }
-                    if (element.Type == CTagListElement.VTML_TagType.終了) {
+                    if (element.Type == CTagListElement.VTML_TagType.None) {
                         CharNumTotal  = 0;
                         for (int i = 0; i < _LineNum; i++ ) {
                             line = i;
